@@ -1,0 +1,6 @@
+namespace MultiPlug.Ext.Hermes.Components.Supervisory
+{
+    class SupervisoryComponent
+    {
+    }
+}

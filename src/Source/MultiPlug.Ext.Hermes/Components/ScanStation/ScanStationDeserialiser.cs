@@ -1,0 +1,72 @@
+using System;
+using System.Runtime.Serialization;
+using System.Linq;
+
+using MultiPlug.Base.Exchange;
+using MultiPlug.Ext.Hermes.Models.HermesStandard;
+
+
+namespace MultiPlug.Ext.Hermes.Components.ScanStation
+{
+    public class ScanStationDeserialiser : EventConsumer
+    {
+        [DataMemberAttribute]
+        public Models.Components.ScanStationProperties Properties { get; internal set; }
+        public event EventHandler SubscriptionsUpdated;
+        public event EventHandler<BoardAvailableData> NewBoard;
+
+        public ScanStationDeserialiser()
+        {
+            Properties = new Models.Components.ScanStationProperties
+            {
+                ScanSubscription = new Subscription
+                {
+                    EventConsumer = this,
+                    Guid = Guid.NewGuid().ToString(),
+                    Id = "ManualBoardScan"
+                }
+            };
+        }
+
+        public override void OnEvent(Payload e)
+        {
+            Pair boardProperty = e.Pairs.FirstOrDefault(g => g.Type == Properties.BoardIdKey);
+
+            if (boardProperty != null && boardProperty.Value != String.Empty)
+            {
+                NewBoard?.Invoke(this, new BoardAvailableData
+                {
+                    Guid = Guid.NewGuid().ToString(),
+                    BoardAvailable = new Board
+                    {
+                        BoardId = boardProperty.Value
+                    }
+                });
+            }
+        }
+
+
+        public void UpdateProperties(Models.Components.ScanStationProperties theNewProperties)
+        {
+            Properties.BoardIdCreatedByKey = theNewProperties.BoardIdCreatedByKey;
+            Properties.BoardIdKey = theNewProperties.BoardIdKey;
+            Properties.BottomBarcodeKey = theNewProperties.BottomBarcodeKey;
+            Properties.BottomClearanceHeightKey = theNewProperties.BottomClearanceHeightKey;
+            Properties.ConveyorSpeedKey = theNewProperties.ConveyorSpeedKey;
+            Properties.FailedBoardKey = theNewProperties.FailedBoardKey;
+            Properties.FlippedBoardKey = theNewProperties.FlippedBoardKey;
+            Properties.LengthKey = theNewProperties.LengthKey;
+            Properties.ProductTypeIdKey = theNewProperties.ProductTypeIdKey;
+            Properties.ThicknessKey = theNewProperties.ThicknessKey;
+            Properties.TopBarcodeKey = theNewProperties.TopBarcodeKey;
+            Properties.TopClearanceHeightKey = theNewProperties.TopClearanceHeightKey;
+            Properties.WeightKey = theNewProperties.WeightKey;
+            Properties.WidthKey = theNewProperties.WidthKey;
+
+            if (Subscription.Merge(Properties.ScanSubscription, theNewProperties.ScanSubscription))
+            {
+                SubscriptionsUpdated?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+}
