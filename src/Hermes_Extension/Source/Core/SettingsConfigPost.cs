@@ -8,6 +8,8 @@ namespace MultiPlug.Ext.Hermes.Models.Settings
 
         public string MachineId { get; set; }
 
+        public string Version { get; set; }
+
         public string FeatureBoardForecast { get; set; }
 
         public string FeatureCheckAliveResponse { get; set; }
@@ -47,6 +49,8 @@ namespace MultiPlug.Ext.Hermes.Models.Settings
         public string SMEMAMachineReadySubscriptionId { get; set; }
 
         public string SMEMAMachineReadySubscriptionKey { get; set; }
+
+        public int SMEMAMachineNotReadyDelay { get; set; }
     }
 
     public class DownstreamPost
