@@ -7,6 +7,7 @@ using MultiPlug.Extension.Core;
 
 using MultiPlug.Ext.Hermes.Controllers.Settings;
 using MultiPlug.Ext.Hermes.Controllers.Apps.HermesStatus;
+using MultiPlug.Ext.Hermes.Controllers.Apps.HermesMonitor;
 using MultiPlug.Ext.Hermes.Controllers.Assets;
 using MultiPlug.Ext.Hermes.Models.Load;
 using MultiPlug.Extension.Core.Collections;
@@ -56,7 +57,7 @@ namespace MultiPlug.Ext.Hermes
 
         private MultiPlugType<Extension.Core.Views.ViewBase[]> m_Apps = new MultiPlugType<Extension.Core.Views.ViewBase[]>
         {
-            Value = new Extension.Core.Views.ViewBase[] { new AssetsEndpoint(), new SettingsApp(), new HermesStatusApp() }
+            Value = new Extension.Core.Views.ViewBase[] { new AssetsEndpoint(), new SettingsApp(), new HermesStatusApp(), new HermesMonitorApp() }
         };
 
         public override event EventHandler<MultiPlugType<Extension.Core.Views.ViewBase[]>> AppsUpdated;

@@ -164,7 +164,10 @@ namespace MultiPlug.Ext.Hermes.Components.Downstream
                 {
                     OnFailedBoardReceive(this, aFailedValue);
                 }
-                m_TransportState = ProcessState.AvailableAndReady;
+                if (m_TransportState == ProcessState.Unknown)
+                {
+                    m_TransportState = ProcessState.AvailableAndReady;
+                }
             }
             else
             { 
@@ -177,6 +180,7 @@ namespace MultiPlug.Ext.Hermes.Components.Downstream
             switch (m_TransportState)
             {
                 case ProcessState.BoardAvailable:
+                case ProcessState.FailedBoardAvailable:
                         m_TransportState = ProcessState.Transporting;                   
                     break;
             }

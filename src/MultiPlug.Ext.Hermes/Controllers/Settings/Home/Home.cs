@@ -17,6 +17,7 @@ namespace MultiPlug.Ext.Hermes.Controllers.Settings.Home
                 {
                     LaneId = Core.Instance.ServiceDescription.LaneId,
                     MachineId = Core.Instance.ServiceDescription.MachineId,
+                    Version = Core.Instance.ServiceDescription.Version,
                     FeatureBoardForecast = Core.Instance.ServiceDescription.SupportedFeatures.FeatureBoardForecast != null ? "checked" : "",
                     FeatureCheckAliveResponse = Core.Instance.ServiceDescription.SupportedFeatures.FeatureCheckAliveResponse != null ? "checked" : "",
                     FeatureSendBoardInfo = Core.Instance.ServiceDescription.SupportedFeatures.FeatureSendBoardInfo != null ? "checked" : "",
@@ -34,6 +35,7 @@ namespace MultiPlug.Ext.Hermes.Controllers.Settings.Home
             serviceDescriptionSettings.ModeSMEMAAdaptor = theModel.ModeSMEMAAdaptor;
             serviceDescriptionSettings.LaneId = theModel.LaneId;
             serviceDescriptionSettings.MachineId = theModel.MachineId;
+            serviceDescriptionSettings.Version = theModel.Version;
 
             serviceDescriptionSettings.SupportedFeatures = new SupportedFeatures();
 

@@ -147,7 +147,7 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
                 return;
             }
 
-            if (e == Base.Exchange.PayloadStatus.Disabled)
+            if (e == Base.Exchange.PayloadStatus.EventProviderDisconnected)
             {
                 Console.WriteLine("OnDeserialised_Status() PayloadStatus.Disabled");
                 m_UpstreamStateMachine.OnSocketDisconnected();
