@@ -9,6 +9,14 @@ namespace MultiPlug.Ext.Hermes.Tests
 {
     public class DownstreamTests
     {
+        private static void Offer(int theMark, string theBoardForm, string theSignal, string theExpected)
+        {
+            Line.Host.Post("apps/hermes-status/board/new", theBoardForm);
+            Line.Fire(Line.DownIn, Line.Hermes("<MachineReady FailedBoard=\"0\" />"));
+            Line.Fire(theSignal, "value=1");
+            Line.WaitFor(theMark, Line.DownOut, theExpected);
+        }
+
         private static void Transport(int theMark, string theSignal, string theBoardId)
         {
             Line.Fire(Line.DownIn, Line.Hermes("<StartTransport BoardId=\"" + theBoardId + "\" />"));
@@ -23,11 +31,10 @@ namespace MultiPlug.Ext.Hermes.Tests
         {
             int theMark = Line.DownstreamSession();
             Assert.Equal("Oven", Line.Status().Downstream.MachineId);
+            Line.Fire(Line.DownIn, Line.Hermes("<CheckAlive Type=\"1\" Id=\"down-ping\" />"));
+            Line.WaitFor(theMark, Line.DownOut, "<CheckAlive Type=\"2\" Id=\"down-ping\"");
 
-            Line.Host.Post("apps/hermes-status/board/new", "BoardId=d1&TopBarcode=TOP-1");
-            Line.Fire(Line.DownIn, Line.Hermes("<MachineReady FailedBoard=\"0\" />"));
-            Line.Fire(Line.BoardAvailable, "value=1");
-            Line.WaitFor(theMark, Line.DownOut, "<BoardAvailable BoardId=\"d1\"");
+            Offer(theMark, "BoardId=d1&TopBarcode=TOP-1", Line.BoardAvailable, "<BoardAvailable BoardId=\"d1\"");
 
             Transport(theMark, Line.BoardAvailable, "d1");
             Assert.Empty(Line.Status().BoardQueue);
@@ -61,10 +68,7 @@ namespace MultiPlug.Ext.Hermes.Tests
         public void FailedBoardIsSentAsFailedAndTransported()
         {
             int theMark = Line.DownstreamSession();
-            Line.Host.Post("apps/hermes-status/board/new", "BoardId=d3");
-            Line.Fire(Line.DownIn, Line.Hermes("<MachineReady FailedBoard=\"0\" />"));
-            Line.Fire(Line.FailedBoardAvailable, "value=1");
-            Line.WaitFor(theMark, Line.DownOut, "<BoardAvailable BoardId=\"d3\" FailedBoard=\"2\"");
+            Offer(theMark, "BoardId=d3", Line.FailedBoardAvailable, "<BoardAvailable BoardId=\"d3\" FailedBoard=\"2\"");
 
             Transport(theMark, Line.FailedBoardAvailable, "d3");
             Assert.Empty(Line.Status().BoardQueue);

@@ -22,6 +22,16 @@ namespace MultiPlug.Ext.Hermes.Components
             get { return State != EState.eNOT_CONNECTED && State != EState.eDISCONNECTED; }
         }
 
+        public void Signal(CheckAliveData theCheckAlive)
+        {
+            Send(theCheckAlive);
+        }
+
+        public void Signal(NotificationData theNotification)
+        {
+            Send(theNotification);
+        }
+
         // theFromTo holds pairs of states: the first pair whose first state is the current one moves to its second.
         protected bool Move(params EState[] theFromTo)
         {

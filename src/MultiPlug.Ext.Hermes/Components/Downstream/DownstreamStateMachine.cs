@@ -94,15 +94,5 @@ namespace MultiPlug.Ext.Hermes.Components.Downstream
         {
             Send(theSendBoardInfo);
         }
-
-        public void Signal(CheckAliveData theCheckAlive)
-        {
-            Send(theCheckAlive);
-        }
-
-        public void Signal(NotificationData theNotification)
-        {
-            Send(theNotification);
-        }
     }
 }

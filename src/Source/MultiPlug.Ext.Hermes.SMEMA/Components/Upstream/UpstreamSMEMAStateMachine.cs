@@ -26,7 +26,7 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
                 return;
             }
 
-            m_MachineReady = !m_MachineReady;
+            m_MachineReady = theValue.Value == "1";
 
             if (m_MachineReady)
             {

@@ -102,15 +102,6 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
             Send(theStopTransport, EState.eTRANSPORTING, EState.eTRANSPORT_STOPPED, EState.eTRANSPORT_FINISHED, EState.eNOT_AVAILABLE_NOT_READY);
         }
 
-        public void Signal(CheckAliveData theCheckAlive)
-        {
-            Send(theCheckAlive);
-        }
-
-        public void Signal(NotificationData theNotification)
-        {
-            Send(theNotification);
-        }
 
         // A message that the state does not allow ends the link until the socket connects again.
         private bool Expect(HermesData theMessage, params EState[] theFromTo)
