@@ -17,12 +17,7 @@ namespace MultiPlug.Extension.Core
     {
         public RazorTemplate(string theName, string theTemplate)
         {
-            Name = theName;
-            Template = theTemplate;
         }
-
-        public string Name { get; private set; }
-        public string Template { get; private set; }
     }
 
     public abstract class ExtensionBase

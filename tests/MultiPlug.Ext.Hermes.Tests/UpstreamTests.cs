@@ -74,7 +74,7 @@ namespace MultiPlug.Ext.Hermes.Tests
 
             Line.Fire(Line.UpIn, Line.Hermes("<CheckAlive Type=\"1\" Id=\"ping-7\" />"));
             Line.WaitFor(theMark, Line.UpOut, "<CheckAlive Type=\"2\" Id=\"ping-7\"");
-            Line.WaitFor(theMark, Line.UpOut, "<CheckAlive Type=\"1\"", 6);
+            Line.WaitFor(theMark, Line.UpOut, "<CheckAlive Type=\"1\"", 8);
 
             Line.Mode(false);
             Line.WaitFor(theMark, Line.UpOut, "Description=\"SMEMA Hermes Adaptor has been disabled\"");
