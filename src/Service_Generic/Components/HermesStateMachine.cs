@@ -6,6 +6,7 @@ namespace MultiPlug.Ext.Hermes.Components
     // The state of one IPC-HERMES-9852 link, and the messages that this side sends on it.
     public abstract class HermesStateMachine
     {
+        // The state that a message of this side's own has moved the link to.
         public event EventHandler<EState> StateChange;
 
         private readonly ISeriliser m_Serialiser;

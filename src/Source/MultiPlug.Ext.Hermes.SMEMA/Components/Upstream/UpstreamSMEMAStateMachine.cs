@@ -26,7 +26,7 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
                 return;
             }
 
-            m_MachineReady = theValue.Value == "1";
+            m_MachineReady = !m_MachineReady;
 
             if (m_MachineReady)
             {
@@ -46,10 +46,7 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
 
         public void On(ServiceDescriptionData theServiceDescription)
         {
-            if (m_MachineReady)
-            {
-                MachineReady?.Invoke(this, EventArgs.Empty);
-            }
+            OfferMachineReady();
         }
 
         // Whether the SMEMA machine takes the board now; if it does, the transport is under way.
@@ -67,7 +64,11 @@ namespace MultiPlug.Ext.Hermes.Components.Upstream
         public void On(TransportFinishedData theTransportFinished)
         {
             m_Transporting = null;
+            OfferMachineReady();
+        }
 
+        private void OfferMachineReady()
+        {
             if (m_MachineReady)
             {
                 MachineReady?.Invoke(this, EventArgs.Empty);
