@@ -35,6 +35,11 @@ namespace MultiPlug.Ext.Hermes.Tests
             Line.Host.Extension.Load(JsonConvert.DeserializeObject<Root>(theSaved));
             Line.ClearQueue();
             Assert.Equal(theSaved, Line.Host.Save());
+
+            JObject thePartial = JObject.Parse(theSaved);
+            ((JObject)thePartial["PassThrough"]).Remove("UpstreamCheckAliveEvent");
+            Line.Host.Extension.Load(thePartial.ToObject<Root>());
+            Assert.Equal(theSaved, Line.Host.Save());
         }
 
         [Fact]

@@ -137,8 +137,15 @@ namespace MultiPlug.Ext.Hermes.Components.PassThrough
         {
             Enabled = theNewProperties.Enabled;
 
-            UpstreamCheckAliveEvent.Id = theNewProperties.UpstreamCheckAliveEvent.Id;
-            UpstreamCheckAliveEvent.Description = theNewProperties.UpstreamCheckAliveEvent.Description;
+            if( theNewProperties?.UpstreamCheckAliveEvent?.Id != null )
+            {
+                UpstreamCheckAliveEvent.Id = theNewProperties.UpstreamCheckAliveEvent.Id;
+            }
+
+            if( theNewProperties?.UpstreamCheckAliveEvent?.Description != null )
+            {
+                UpstreamCheckAliveEvent.Description = theNewProperties.UpstreamCheckAliveEvent.Description;
+            }
 
             if( theNewProperties?.UpstreamBoardAvailableEvent?.Id != null )
             {
