@@ -41,6 +41,16 @@ namespace MultiPlug.Ext.Hermes.Tests
             Line.Fire("ManualBoardScan", "other=x&value=scan-1");
             Assert.Equal(new[] { "scan-1" }, Line.Status().BoardQueue.Select(b => b.BoardId));
             Line.ClearQueue();
+
+            int theMark = Line.DownstreamSession();
+            Line.Host.Post("settings/scanstation", "ScanSubscriptionId=ManualBoardScan&BoardIdKey=value&TopBarcodeKey=top&LengthKey=length&FailedBoardKey=failed");
+            Line.Fire("ManualBoardScan", "value=scan-2&top=T-2&length=120.5&failed=1");
+            Line.Fire(Line.DownIn, Line.Hermes("<MachineReady FailedBoard=\"0\" />"));
+            Line.Fire(Line.BoardAvailable, "value=1");
+            Line.WaitFor(theMark, Line.DownOut, "<BoardAvailable BoardId=\"scan-2\" FailedBoard=\"1\" FlippedBoard=\"0\" TopBarcode=\"T-2\" Length=\"120.5\"");
+            Line.Fire(Line.BoardAvailable, "value=0");
+            Line.Host.Post("settings/scanstation", "ScanSubscriptionId=ManualBoardScan&BoardIdKey=value");
+            Line.ClearQueue();
         }
     }
 }

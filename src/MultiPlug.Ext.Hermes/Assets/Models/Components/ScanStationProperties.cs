@@ -11,30 +11,30 @@ namespace MultiPlug.Ext.Hermes.Models.Components
         [DataMember]
         public string BoardIdKey { get; set; } = "value";
         [DataMember]
-        public string BoardIdCreatedByKey { get; set; } = "value";
+        public string BoardIdCreatedByKey { get; set; } = string.Empty;
         [DataMember]
-        public string FailedBoardKey { get; set; } = "value";
+        public string FailedBoardKey { get; set; } = string.Empty;
         [DataMember]
-        public string ProductTypeIdKey { get; set; } = "value";
+        public string ProductTypeIdKey { get; set; } = string.Empty;
         [DataMember]
-        public string FlippedBoardKey { get; set; } = "value";
+        public string FlippedBoardKey { get; set; } = string.Empty;
         [DataMember]
-        public string TopBarcodeKey { get; set; } = "value";
+        public string TopBarcodeKey { get; set; } = string.Empty;
         [DataMember]
-        public string BottomBarcodeKey { get; set; } = "value";
+        public string BottomBarcodeKey { get; set; } = string.Empty;
         [DataMember]
-        public string LengthKey { get; set; } = "value";
+        public string LengthKey { get; set; } = string.Empty;
         [DataMember]
-        public string WidthKey { get; set; } = "value";
+        public string WidthKey { get; set; } = string.Empty;
         [DataMember]
-        public string ThicknessKey { get; set; } = "value";
+        public string ThicknessKey { get; set; } = string.Empty;
         [DataMember]
-        public string ConveyorSpeedKey { get; set; } = "value";
+        public string ConveyorSpeedKey { get; set; } = string.Empty;
         [DataMember]
-        public string TopClearanceHeightKey { get; set; } = "value";
+        public string TopClearanceHeightKey { get; set; } = string.Empty;
         [DataMember]
-        public string BottomClearanceHeightKey { get; set; } = "value";
+        public string BottomClearanceHeightKey { get; set; } = string.Empty;
         [DataMember]
-        public string WeightKey { get; set; } = "value";
+        public string WeightKey { get; set; } = string.Empty;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Linq;
 
@@ -39,10 +40,34 @@ namespace MultiPlug.Ext.Hermes.Components.ScanStation
                     Guid = Guid.NewGuid().ToString(),
                     BoardAvailable = new Board
                     {
-                        BoardId = boardProperty.Value
+                        BoardId = boardProperty.Value,
+                        BoardIdCreatedBy = Value(e, Properties.BoardIdCreatedByKey),
+                        FailedBoard = (int)Number(e, Properties.FailedBoardKey),
+                        ProductTypeId = Value(e, Properties.ProductTypeIdKey),
+                        FlippedBoard = (int)Number(e, Properties.FlippedBoardKey),
+                        TopBarcode = Value(e, Properties.TopBarcodeKey),
+                        BottomBarcode = Value(e, Properties.BottomBarcodeKey),
+                        Length = Number(e, Properties.LengthKey),
+                        Width = Number(e, Properties.WidthKey),
+                        Thickness = Number(e, Properties.ThicknessKey),
+                        ConveyorSpeed = Number(e, Properties.ConveyorSpeedKey),
+                        TopClearanceHeight = Number(e, Properties.TopClearanceHeightKey),
+                        BottomClearanceHeight = Number(e, Properties.BottomClearanceHeightKey),
+                        Weight = Number(e, Properties.WeightKey)
                     }
                 });
             }
+        }
+
+        private static string Value(Payload thePayload, string theKey)
+        {
+            return thePayload.Pairs.FirstOrDefault(g => g.Type == theKey)?.Value;
+        }
+
+        private static double Number(Payload thePayload, string theKey)
+        {
+            double.TryParse(Value(thePayload, theKey), NumberStyles.Float, CultureInfo.InvariantCulture, out double theNumber);
+            return theNumber;
         }
 
 
