@@ -76,7 +76,10 @@ namespace MultiPlug.Ext.Hermes.Components.Utils
 
         public void Signal(object theMessageToSend)
         {
-            m_MessageQueue.Enqueue(new MessageQueueItem { Message = theMessageToSend, TimetoLiveSeconds = 10 });
+            lock (__lockObj)
+            {
+                m_MessageQueue.Enqueue(new MessageQueueItem { Message = theMessageToSend, TimetoLiveSeconds = 10 });
+            }
 
             if(!m_WorkerTimer.Enabled)
             {
@@ -86,7 +89,10 @@ namespace MultiPlug.Ext.Hermes.Components.Utils
 
         public void Signal(object theMessageToSend,int theTimeToLive)
         {
-            m_MessageQueue.Enqueue(new MessageQueueItem { Message = theMessageToSend, TimetoLiveSeconds = theTimeToLive });
+            lock (__lockObj)
+            {
+                m_MessageQueue.Enqueue(new MessageQueueItem { Message = theMessageToSend, TimetoLiveSeconds = theTimeToLive });
+            }
 
             if (!m_WorkerTimer.Enabled)
             {
@@ -97,9 +103,12 @@ namespace MultiPlug.Ext.Hermes.Components.Utils
         private void Worker(object sender, ElapsedEventArgs e)
         {
             MessageQueueItem oMessageToSend = null;
-            if(m_MessageQueue.Count > 0)
+            lock (__lockObj)
             {
-                oMessageToSend = m_MessageQueue.Dequeue();
+                if(m_MessageQueue.Count > 0)
+                {
+                    oMessageToSend = m_MessageQueue.Dequeue();
+                }
             }
 
             if (oMessageToSend != null)
@@ -114,9 +123,12 @@ namespace MultiPlug.Ext.Hermes.Components.Utils
                 }
             }
 
-            if(m_MessageQueue.Count > 0)
+            lock (__lockObj)
             {
-                m_WorkerTimer.Start();
+                if(m_MessageQueue.Count > 0)
+                {
+                    m_WorkerTimer.Start();
+                }
             }
         }
 
