@@ -11,7 +11,7 @@ namespace MultiPlug.Ext.Hermes
             ServiceDescription.LaneId = theNewServiceDescription.LaneId;
             ServiceDescription.Version = theNewServiceDescription.Version;
 
-            if (ServiceDescription.SupportedFeatures != null)
+            if (theNewServiceDescription.SupportedFeatures != null)
             {
                 ServiceDescription.SupportedFeatures.BoardForecast = theNewServiceDescription.SupportedFeatures.BoardForecast;
                 ServiceDescription.SupportedFeatures.CheckAliveResponse = theNewServiceDescription.SupportedFeatures.CheckAliveResponse;
